@@ -6,7 +6,6 @@ using System.Web;
 using System.Web.Mvc;
 using System.Web.Security;
 using System.Threading.Tasks;
-using Microsoft.AspNet.Identity.Owin;
 
 namespace SRPA.Controllers
 {

@@ -1,0 +1,1 @@
+<%@ Application Inherits="SRPA.MvcApplication" Language="C#" %>
