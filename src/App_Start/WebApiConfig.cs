@@ -1,4 +1,5 @@
 using System.Web.Http;
+using Newtonsoft.Json;
 
 namespace SRPA
 {
@@ -6,6 +7,7 @@ namespace SRPA
     {
         public static void Register(HttpConfiguration config)
         {
+            config.Formatters.JsonFormatter.SerializerSettings.ReferenceLoopHandling = ReferenceLoopHandling.Ignore;
             config.MapHttpAttributeRoutes();
 
             config.Routes.MapHttpRoute(
@@ -13,6 +15,8 @@ namespace SRPA
                 routeTemplate: "api/{controller}/{id}",
                 defaults: new { id = RouteParameter.Optional }
             );
+            config.Routes.MapHttpRoute("DoctorApi", "api/doctorapi/{id}");
+            config.Routes.MapHttpRoute("AddResearch", "api/research/{id}");
         }
     }
 }

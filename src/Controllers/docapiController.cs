@@ -4,6 +4,7 @@ using System.Data.Entity;
 using System.Data.Entity.Infrastructure;
 using System.Linq;
 using System.Net;
+using System.Net.Mail;
 using System.Security.Cryptography;
 using System.Web.Http;
 using System.Web.Http.Description;
@@ -179,7 +180,7 @@ namespace SRPA.Controllers
                 }
             }
 
-            return CreatedAtRoute("DefaultApi", new { id = doctor.doc_nid }, doctor);
+            return CreatedAtRoute("DefaultApi", new { controller = "docapi", id = doctor.doc_nid }, doctor);
         }
 
 
@@ -191,6 +192,12 @@ namespace SRPA.Controllers
 
             // Generate OTP
             var otp = GenerateOtp();
+
+            // Send it by mail; host, port and sender come from Web.config's mailSettings
+            using (var smtp = new SmtpClient())
+            {
+                smtp.Send(new MailMessage { To = { otpRequest.Email }, Subject = "OTP", Body = otp });
+            }
 
             return Ok(new { message = "OTP sent successfully" });
         }
