@@ -8,7 +8,7 @@ ROOT=$PWD PORT=${PORT:-8080}
 RUN=run/$PORT
 [ -f src/bin/SRPA.dll ] || dotnet build src/SRPA.csproj
 [ -f src/App_Data/SRPA.db ] || sqlite3 src/App_Data/SRPA.db < src/App_Data/schema.sql
-mkdir -p $RUN
+mkdir -p $RUN src/uploads/pdfs
 sed -e "s|@PORT@|$PORT|;s|@FCGI@|$((PORT + 1))|;s|@ROOT@|$ROOT|" nginx.conf > $RUN/nginx.conf
 trap 'kill $(jobs -p) 2>/dev/null' EXIT
 trap exit INT TERM

@@ -20,7 +20,7 @@ namespace SRPA.Controllers
 
         // GET: Employees/Details/5
         [Authorize(Roles = "Admin,Doctor")]
-        public ActionResult Details(int? id)
+        public ActionResult Details(string id)
         {
             if (id == null)
             {

@@ -19,7 +19,7 @@ namespace SRPA.Controllers
             return View();
         }
 
-        [Authorize(Roles = "Doctor")]
+        [Authorize(Roles = "Admin,Doctor")]
         public ActionResult welcome()
         {
             
@@ -63,45 +63,6 @@ namespace SRPA.Controllers
         }
 
         [HttpPost]
-        public ActionResult AddResearch(HttpPostedFileBase uploadedFile)
-        {
-            // Check if a file has been uploaded
-            if (uploadedFile != null && uploadedFile.ContentLength > 0)
-            {
-                // Check if the file is a PDF
-                if (uploadedFile.ContentType == "application/pdf" &&
-                    string.Equals(Path.GetExtension(Path.GetFileName(uploadedFile.FileName)), ".pdf", StringComparison.OrdinalIgnoreCase))
-                {
-                    // Retrieve the file name and combine it with a unique identifier and user information
-                    string fileName = Path.GetFileName(uploadedFile.FileName);
-                    string uniqueFileName = User.Identity.Name + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + "_" + fileName;
-
-                    // Specify the directory where you want to save the uploaded file
-                    string filePath = Path.Combine(Server.MapPath("~/uploads/pdfs"), uniqueFileName);
-
-                    // Show the message.
-                    TempData["SuccessMessage"] = "File uploaded successfully.";
-
-                    // Save the file to the specified directory
-                    uploadedFile.SaveAs(filePath);
-                }
-                else
-                {
-                    // If the uploaded file is not a PDF, show an error message
-                    ModelState.AddModelError("", "Please upload a valid PDF file.");
-                    return View();
-                }
-            }
-            else
-            {
-                // If no file is uploaded, show an error message
-                ModelState.AddModelError("", "Please upload a valid PDF file.");
-                return View();
-            }
-
-            return RedirectToAction("Index");
-        }
-        [HttpPost]
         public ActionResult AddResearch(Research research, HttpPostedFileBase uploadedFile)
         {
             if (ModelState.IsValid)
@@ -125,6 +86,7 @@ namespace SRPA.Controllers
 
                         // Save the file to the specified directory
                         uploadedFile.SaveAs(filePath);
+                        research.res_pdf = uniqueFileName;
                     }
                     else
                     {
@@ -142,6 +104,7 @@ namespace SRPA.Controllers
 
                 var pdb = new ProjectEntities();
                 pdb.Researches.Add(research);
+                pdb.SaveChanges();
                 return RedirectToAction("Index");
             }
             return View(research);
