@@ -18,9 +18,6 @@ public class ApiTests : ProgramTest
         return (await Json(response)).GetProperty("res_id").GetInt32();
     }
 
-    static void AddNotification(int resId) =>
-        Sql("INSERT INTO Notifications (res_id, res_notification, notif_time) VALUES (:p0, :p1, datetime('now'))", resId, "checked");
-
     [Fact]
     public async Task Greet_answers_hello_world()
     {
@@ -102,7 +99,7 @@ public class ApiTests : ProgramTest
         var id = await AddResearch(nid);
         Assert.Equal(HttpStatusCode.NotFound, (await Client.GetAsync($"api/doctorapi/get-notifications/{id}")).StatusCode);
         Assert.Equal(HttpStatusCode.NotFound, (await Client.GetAsync($"api/docapi/research-notifications/{nid}/{id}")).StatusCode);
-        AddNotification(id);
+        Sql("INSERT INTO Notifications (res_id, res_notification, notif_time) VALUES (:p0, :p1, datetime('now'))", id, "checked");
 
         var listed = await Json(await Client.GetAsync($"api/doctorapi/get-notifications/{id}"));
         Assert.Equal("checked", listed[0].GetProperty("res_notification").GetString());

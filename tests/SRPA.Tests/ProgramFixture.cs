@@ -54,8 +54,8 @@ public abstract class ProgramTest
     // A NID unique to the run, numeric as the login expects.
     protected static string NewNid() => Interlocked.Increment(ref last).ToString();
 
-    protected static object Doctor(string nid, string pass = "pw1") =>
-        new { doc_nid = nid, doc_name = "Dr" + nid, doc_email = nid + "@srpa.test", doc_pass = pass };
+    protected static object Doctor(string nid) =>
+        new { doc_nid = nid, doc_name = "Dr" + nid, doc_email = nid + "@srpa.test", doc_pass = "pw1" };
 
     protected Task<HttpResponseMessage> Register(string nid) => Client.PostAsJsonAsync("api/doctorapi/register", Doctor(nid));
 
