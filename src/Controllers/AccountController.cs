@@ -28,7 +28,19 @@ namespace SRPA.Controllers
         [AllowAnonymous]
         public ActionResult Register(Doctor doc)
         {
-            addusr(doc);
+            if (!ModelState.IsValid)
+            {
+                return View(doc);
+            }
+            try
+            {
+                addusr(doc);
+            }
+            catch (Exception ex) when (DoctorExists(doc.doc_nid))
+            {
+                ModelState.AddModelError("", ex.Message);
+                return View(doc);
+            }
             return RedirectToAction("Login", "Account");
         }
 
@@ -200,6 +212,13 @@ namespace SRPA.Controllers
             return RedirectToAction("Login", "Account");
         }
 
-
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
+        }
     }
 }

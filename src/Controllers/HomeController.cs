@@ -28,7 +28,6 @@ namespace SRPA.Controllers
 
         public ActionResult Docresearchpage(long id)
         {
-            ProjectEntities db = new ProjectEntities();
             string strid = id.ToString();
             var r = db.Researches.Where(x => x.doc_nid == strid).Where(x => x.res_prize == null).ToList();
             return View(r);
@@ -102,12 +101,20 @@ namespace SRPA.Controllers
                     return View();
                 }
 
-                var pdb = new ProjectEntities();
-                pdb.Researches.Add(research);
-                pdb.SaveChanges();
+                db.Researches.Add(research);
+                db.SaveChanges();
                 return RedirectToAction("Index");
             }
             return View(research);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
         }
     }
 }

@@ -17,6 +17,7 @@ namespace SRPA.Controllers
         private ProjectEntities db = new ProjectEntities();
 
         // GET: api/docapi
+        [Authorize(Roles = "Doctor")]
         public List<Doctor> GetDoctors()
         {
             return db.Doctors.ToList();

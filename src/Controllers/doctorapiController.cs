@@ -30,6 +30,7 @@ namespace SRPA.Controllers
 
         [HttpGet]
         [Route("api/doctorapi/doctors")]
+        [Authorize(Roles = "Doctor")]
         public List<Doctor> Doctors()
         {
             return db.Doctors.ToList();
@@ -67,7 +68,6 @@ namespace SRPA.Controllers
                     doc_postcode = doctor.doc_postcode,
                     doc_faculty = doctor.doc_faculty,
                     doc_dept = doctor.doc_dept,
-                    doc_pass = doctor.doc_pass,
                     sntf_degree = doctor.sntf_degree
                 },
                 Message = "Login Succesful"
@@ -134,7 +134,7 @@ namespace SRPA.Controllers
                 addusr(doctor);
                 return CreatedAtRoute("DoctorApi", new { id = doctor.doc_nid }, doctor);
             }
-            catch (Exception ex)
+            catch (Exception ex) when (DoctorExists(doctor.doc_nid))
             {
                 return Content(HttpStatusCode.Conflict, new { message = ex.Message });
             }
@@ -162,7 +162,6 @@ namespace SRPA.Controllers
                 postcode = doctor.doc_postcode,
                 faculty = doctor.doc_faculty,
                 dept = doctor.doc_dept,
-                pass = doctor.doc_pass,
                 degree = doctor.sntf_degree,
                 idpic = doctor.doc_idpic
             };
@@ -259,6 +258,11 @@ namespace SRPA.Controllers
                 return BadRequest(ModelState);
             }
 
+            if (ResearchExists(research.res_id))
+            {
+                return Conflict();
+            }
+
             try
             {
                 AddResearch(research);
@@ -309,6 +313,11 @@ namespace SRPA.Controllers
                 return BadRequest();
             }
 
+            if (!ResearchExists(researchId))
+            {
+                return NotFound();
+            }
+
             try
             {
                 EditFormData(research);
@@ -352,6 +361,15 @@ namespace SRPA.Controllers
             }
 
             return Ok(notifications);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
         }
 
 

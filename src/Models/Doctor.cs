@@ -16,6 +16,9 @@ namespace SRPA.Models
         public string doc_pass { get; set; }
         public string sntf_degree { get; set; }
         public string doc_idpic { get; set; }
+
+        // The password is read from requests but never written into a JSON answer.
+        public bool ShouldSerializedoc_pass() { return false; }
     }
 
     public class Admin

@@ -30,7 +30,8 @@ public class ApiTests : ProgramTest
         var nid = NewNid();
         var created = await Register(nid);
         Assert.Equal(HttpStatusCode.Created, created.StatusCode);
-        Assert.Contains($"\"doc_nid\":\"{nid}\"", await Client.GetStringAsync("api/doctorapi/doctors"));
+        Assert.DoesNotContain("pw1", await created.Content.ReadAsStringAsync());
+        Assert.Equal(HttpStatusCode.Unauthorized, (await Client.GetAsync("api/doctorapi/doctors")).StatusCode);
         Assert.Equal("1", Sql("SELECT RoleID FROM UserRoleMappings WHERE UserID = :p0", nid));
 
         var again = await Register(nid);
@@ -45,6 +46,7 @@ public class ApiTests : ProgramTest
         await Register(nid);
         var ok = await Client.PostAsJsonAsync("api/doctorapi/login", new { Email = nid + "@srpa.test", Password = "pw1" });
         Assert.Equal(nid, (await Json(ok)).GetProperty("User").GetProperty("doc_nid").GetString());
+        Assert.DoesNotContain("pw1", await ok.Content.ReadAsStringAsync());
         var wrong = await Client.PostAsJsonAsync("api/doctorapi/login", new { Email = nid + "@srpa.test", Password = "no" });
         Assert.Equal(HttpStatusCode.Unauthorized, wrong.StatusCode);
         var missing = await Client.PostAsJsonAsync("api/doctorapi/login", new { Email = nid + "@srpa.test" });
@@ -56,7 +58,9 @@ public class ApiTests : ProgramTest
     {
         var nid = NewNid();
         await Register(nid);
-        Assert.Equal("Dr" + nid, (await Json(await Client.GetAsync("api/doctorapi/getdoctordata/" + nid))).GetProperty("name").GetString());
+        var data = await Client.GetAsync("api/doctorapi/getdoctordata/" + nid);
+        Assert.Equal("Dr" + nid, (await Json(data)).GetProperty("name").GetString());
+        Assert.DoesNotContain("pw1", await data.Content.ReadAsStringAsync());
         Assert.Equal(HttpStatusCode.NotFound, (await Client.GetAsync("api/doctorapi/getdoctordata/0")).StatusCode);
     }
 
@@ -119,12 +123,15 @@ public class ApiTests : ProgramTest
             Assert.EndsWith("/api/docapi/" + (await Json(created)).GetProperty("doc_nid").GetString(), created.Headers.Location.ToString());
             Assert.Equal(HttpStatusCode.Conflict, (await Client.PostAsJsonAsync(path, doctor)).StatusCode);
         }
-        Assert.Contains($"\"doc_nid\":\"{nid}\"", await Client.GetStringAsync("api/docapi"));
+        Assert.Equal(HttpStatusCode.Unauthorized, (await Client.GetAsync("api/docapi")).StatusCode);
 
         var renamed = new { doc_nid = nid, doc_name = "Renamed", doc_email = nid + "@srpa.test", doc_pass = "pw1" };
         Assert.Equal(HttpStatusCode.NoContent, (await Client.PutAsJsonAsync("api/docapi/" + nid, renamed)).StatusCode);
         Assert.Equal(HttpStatusCode.BadRequest, (await Client.PutAsJsonAsync("api/docapi/0", renamed)).StatusCode);
-        Assert.Equal("Renamed", (await Json(await Client.GetAsync("api/docapi/" + nid))).GetProperty("doc_name").GetString());
+        var read = new HttpRequestMessage(HttpMethod.Get, "api/docapi/" + nid) { Headers = { { "Accept", "application/xml" } } };
+        var renamedRead = await (await Client.SendAsync(read)).Content.ReadAsStringAsync();
+        Assert.Contains("\"doc_name\":\"Renamed\"", renamedRead);
+        Assert.DoesNotContain("pw1", renamedRead);
 
         Assert.Equal(HttpStatusCode.OK, (await Client.DeleteAsync("api/docapi/" + nid)).StatusCode);
         Assert.Equal(HttpStatusCode.NotFound, (await Client.DeleteAsync("api/docapi/" + nid)).StatusCode);

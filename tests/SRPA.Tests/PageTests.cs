@@ -55,7 +55,9 @@ public class PageTests : ProgramTest
         Assert.Equal("/Home/Docresearchpage/" + nid, PathOf(await Login(nid + "@srpa.test", "pw1")));
         Assert.Contains("First", await browser.GetStringAsync("Home/Doctordata/" + nid));
 
-        await RegisterOnPage(nid, "Second");
+        var taken = await RegisterOnPage(nid, "Second");
+        Assert.Equal(HttpStatusCode.OK, taken.StatusCode);
+        Assert.Contains("This Account Already exists.", await taken.Content.ReadAsStringAsync());
         Assert.Equal("First", Sql("SELECT group_concat(doc_name) FROM Doctors WHERE doc_nid = :p0", nid));
     }
 
@@ -138,6 +140,8 @@ public class PageTests : ProgramTest
     {
         var nid = await SignedInDoctor();
         Assert.Contains("Dr" + nid, await browser.GetStringAsync("Employees"));
+        foreach (var list in new[] { "api/docapi", "api/doctorapi/doctors" })
+            Assert.Contains($"\"doc_nid\":\"{nid}\"", await browser.GetStringAsync(list));
         Assert.Equal(HttpStatusCode.BadRequest, (await browser.GetAsync("Employees/Details")).StatusCode);
         Assert.Equal(HttpStatusCode.NotFound, (await browser.GetAsync("Employees/Details/0")).StatusCode);
         Assert.StartsWith("/Account/Login?ReturnUrl=", PathOf(await browser.GetAsync("Employees/Create")));
