@@ -233,8 +233,7 @@ namespace SRPA.Controllers
 
         private void AddResearch(Research research)
         {
-            var exist = ResearchExists(research.res_id);
-            if (!exist)
+            if (!ResearchExists(research.res_id))
             {
                 db.Researches.Add(research);
                 db.SaveChanges();
